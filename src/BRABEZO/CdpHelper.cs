@@ -27,6 +27,8 @@ namespace BRABEZO
             if (string.IsNullOrEmpty(formatted)) return null;
 
             Match m = UrlRegex.Match(formatted);
+            // Mono formats this extension as hex only; the URI's IA5String stands in the raw bytes.
+            if (!m.Success) m = UrlRegex.Match(System.Text.Encoding.ASCII.GetString(cdpExt.RawData));
             if (!m.Success) return null;
 
             try

@@ -30,7 +30,6 @@ using System.Net.Http;
 using Org.BouncyCastle.Utilities.Encoders;
 using Org.BouncyCastle.Asn1.CryptoPro;
 using Org.BouncyCastle.Crypto.Parameters;
-using Org.BouncyCastle.Asn1.Requests;
 using Org.BouncyCastle.Math;
 using Org.BouncyCastle.Pkcs;
 using Org.BouncyCastle.Asn1.Cms;
@@ -692,124 +691,11 @@ namespace BRABEZO
 
                 try
                 {
-                    DiagnosticLogger.Log("PIN_CHANGE", $"start PKCS11={CardMonitor.UsingPKCS11} type={SelCardType} reader={SelReader}");
-                    PinChangeResult sd = CardMonitor.UsingPKCS11
-                        ? nmzlHelper.EjectileGuineaPig(SelCardType,
-                        SelReader, Int32.Parse(SelKeySize), tbTrenutniPin.Text, State, SelSerialNumber, tbUnblockPIN.Text,tbNoviPin.Text)
-                        : nmzlHelper.EjectileGuineaPig(SelCardType,
-                        SelReader, Int32.Parse(SelKeySize), tbTrenutniPin.Text, State, SelSerialNumber, tbUnblockPIN.Text, tbNoviPin.Text);
-
-                    DiagnosticLogger.Log("PIN_CHANGE", $"result status={sd.Status} op={sd.ActualOperation} exc={(sd.Exception == null ? "null" : sd.Exception.GetType().Name + ":" + sd.Exception.Message)}");
-
-                    if (sd.Status == PinChangeStatus.Success)
-                    {
-                        LastState = State;
-                        State = "24";
-                        ProcessState();
-                        lblDonePinPUK.Visible = true;
-                        tbTrenutniPin.Text = "";
-                        tbNoviPin.Text = "";
-                        tbPotvrdaPin.Text = "";
-
-                        if (!SkipPdf)
-                        {
-                            var snapshot = BuildPinChangeSnapshotSafe();
-                            var capturedCardType = lblTipKartice.Text;
-                            var capturedSerial = SelSerialNumber;
-                            var capturedNPin = Lime.nCode(tbNoviPin.Text);
-                            var capturedUnblockPin = tbUnblockPIN.Text;
-                            var capturedReader = SelReader;
-                            var capturedOwner = SelOwner;
-                            var capturedState = State;
-
-                            Task.Factory.StartNew(() =>
-                            {
-                                try
-                                {
-                                    DiagnosticLogger.Log("PIN_CHANGE_PDF", $"background start state={capturedState} reader={capturedReader}");
-                                    var pdfStatus = pdfHelper.SaveCommitChangeInfo(
-                                        capturedCardType, capturedSerial, capturedNPin, capturedReader, capturedOwner,
-                                        capturedState, capturedUnblockPin, snapshot);
-
-                                    if (!pdfStatus.IsSuccess)
-                                    {
-                                        var err = pdfStatus.Error ?? "unknown error";
-
-                                        if (InvokeRequired)
-                                        {
-                                            BeginInvoke(new Action(() =>
-                                            {
-                                                Console.WriteLine("Greška pri snimanju PDF-a: " + err);
-                                            }));
-                                        }
-                                        else
-                                        {
-                                            Console.WriteLine("Greška pri snimanju PDF-a: " + err);
-                                        }
-
-                                        DiagnosticLogger.Log("PIN_CHANGE_PDF", "background failed: " + err);
-                                    }
-                                    else
-                                    {
-                                        DiagnosticLogger.Log("PIN_CHANGE_PDF", "background ok");
-                                    }
-                                }
-                                catch (Exception ex)
-                                {
-                                    DiagnosticLogger.Log("PIN_CHANGE_PDF", "background exception: " + ex.GetType().Name + " " + ex.Message);
-                                }
-                            });
-                        }
-                        else
-                        {
-                            DiagnosticLogger.Log("PIN_CHANGE_PDF", "skipped (PDF_OFF=1)");
-                        }
-                    }
-                    else if (sd.Status == PinChangeStatus.WrongPin ||
-                         sd.Status == PinChangeStatus.PinLocked ||
-                         sd.Status == PinChangeStatus.WrongPuk ||
-                         sd.Status == PinChangeStatus.PukLocked)
-                    {
-                        // Operation completed with a definitive verdict — show the matching error state.
-                        LastState = State;
-                        State = sd.ErrorState ?? "25";
-                        ProcessState();
-                    }
-                    else if (sd.Status == PinChangeStatus.AuthKeyUnlockFailed)
-                    {
-                        // Unblock succeeded, but the internal authentication-key unlock step failed.
-                        // Show the error screen directly (not the generic technical-error panel).
-                        LastState = State;
-                        State = sd.ErrorState ?? "25";
-                        ProcessState();
-                    }
-                    else if (sd.Status == PinChangeStatus.AuthKeyChangeFailed)
-                    {
-                        // PIN was changed, but the internal authentication-key switch to the new PIN verification failed.
-                        // Show the error screen directly (not the generic technical-error panel).
-                        LastState = State;
-                        State = sd.ErrorState ?? "25";
-                        ProcessState();
-                    }
-                    else
-                    {
-                        string opLabel;
-                        if (sd.ActualOperation == "unblock-normal")
-                            opLabel = Translate("Otključavanje");
-                        else if (sd.ActualOperation == "change-normal")
-                            opLabel = Translate("PromenaPIN");
-                        else
-                            opLabel = Translate("Operacija");
-
-                        string adminMsg = Translate1("TehnickaGreska", opLabel, ExceptionTranslator.FormatExceptionForLog(sd.Exception));
-                        RaiseTechnicalErrorFromWorker($"PIN:{opLabel}:{sd.Status}", adminMsg);
-                    }
+                    ChangePinOnCard();
                 }
                 catch (Exception ex)
                 {
                     DiagnosticLogger.Log("PIN_CHANGE", $"worker exception={ex.GetType().Name}:{ex.Message}");
-                    string adminMsg = Translate1("TehnickaGreska", Translate("Operacija"), ExceptionTranslator.FormatExceptionForLog(ex));
-                    RaiseTechnicalErrorFromWorker($"PIN:{ex.GetType().Name}:{ex.Message}", adminMsg);
                 }
 
 
@@ -973,78 +859,7 @@ namespace BRABEZO
             pnlProgressBar.Visible = true;
             pnlProgressBar.Refresh();
             lblZanavljanjeGreska.Visible = false;
-            Task.Factory.StartNew(() =>
-            {
-                try
-                {
-                    DiagnosticLogger.Log("RENEWAL", $"cert write start type={SelCardType} reader={SelReader}");
-                    bool ok = nmzlHelper.WriteCertificateToCard(
-                        SelCardType, SelReader, Int32.Parse(SelKeySize),
-                        tbVerifPIN.Text, SelIzdatiCertB64);
-                    DiagnosticLogger.Log("RENEWAL", $"cert write result ok={ok}");
-
-                    SetIndeterminate(false);
-                    if (!ok)
-                    {
-                        ShowErrorAndCancel();
-                        return;
-                    }
-
-                    lblKartica100Msg.Text = Translate("ZanavljanjeKartica100Msg");
-                    PaintStep("img100", true);
-
-                    HttpRenewalClient.PostJsonFireAndForgetAsync(
-                        CdpHelper.ExtractHostFromCdp(
-                            ContainerNameHelper.LoadFromUserStore(SelThumbprint)),
-                        "IssueCertificateComplete",
-                        new JObject
-                        {
-                            { "SelectedCertificatesJson", JsonConvert.SerializeObject(new JArray { SelRequestId }) },
-                            { "ID", SelRequestId }
-                        });
-
-                    if (!SkipPdf)
-                    {
-                        var snapCopy = BuildPinChangeSnapshotSafe();
-                        var certRaw = Org.BouncyCastle.Utilities.Encoders.Base64.Decode(SelIzdatiCertB64);
-                        Task.Factory.StartNew(() =>
-                        {
-                            try
-                            {
-                                pdfHelper.SaveCertIssueInfo(
-                                    SelCardType, SelOwner, SelEmail, SelSerialNumber,
-                                    SelCN, certRaw, SelReader, snapCopy);
-                            }
-                            catch (Exception ex)
-                            {
-                                DiagnosticLogger.Log("PIN_CHANGE", $"background cert-pdf exception={ex.GetType().Name} msg={ex.Message}");
-                            }
-                        });
-                    }
-
-                    pnlProgressBar.Visible = false;
-                    State30Phase = "SuccessCardWrite";
-                    ApplyCardWriteSuccessUI();
-                }
-                catch (Org.BouncyCastle.Security.UnrecoverableKeyException uke)
-                {
-                    DiagnosticLogger.Log("RENEWAL", $"cert write UnrecoverableKeyException msg={uke.Message?.Substring(0, Math.Min(150, uke.Message?.Length ?? 0))}");
-                    SetIndeterminate(false);
-                    pnlProgressBar.Visible = false;
-                    State30Phase = "WrongPinCardWrite";
-                    ApplyGreskaUI();
-                }
-                catch (Exception ex)
-                {
-                    DiagnosticLogger.Log("RENEWAL", $"cert write exception={ex.GetType().Name} msg={ex.Message}");
-                    SetIndeterminate(false);
-                    pnlProgressBar.Visible = false;
-                    lblZanavljanjeGreska.Visible = false;
-                    ShowTechnicalError(ex, "ZanoviURokuTrajanja:CertWrite");
-                    State30Phase = "TechnicalCardWrite";
-                    ApplyGreskaUI();
-                }
-            }, cancelUponEvent);
+            Task.Factory.StartNew(() => WriteCertificateToCard(sender, e), cancelUponEvent);
         }
 
         void ApplyState30Phase()

@@ -24,6 +24,14 @@ namespace BRABEZO
             this.ChangePINPUK();
         }
 
+        /// <summary>
+        /// Runs an action of the renewal steps; its callers already run it on a worker task.
+        /// </summary>
+        private void ExecuteActionFromMenu(MethodInvoker action)
+        {
+            action();
+        }
+
         private void ChangePinOnCard()
         {
             int result = 0;
@@ -194,7 +202,7 @@ namespace BRABEZO
 
 
         
-    private void onWriteCertificateToCard(object sender, EventArgs e)
+    private void WriteCertificateToCard(object sender, EventArgs e)
     {
         ExecuteActionFromMenu(new MethodInvoker(delegate
         {
@@ -348,7 +356,7 @@ namespace BRABEZO
 
 
         
-    private void onSendRenewRequest(object sender, EventArgs e)
+    private void SendRenewRequest(object sender, EventArgs e)
     {
         ExecuteActionFromMenu(new MethodInvoker(delegate
         {
