@@ -325,7 +325,8 @@ namespace BRABEZO {
         /// <param name="e">Argument e.</param>
         private void BkgW_DoWork(object sender, DoWorkEventArgs e)
         {
-            while (true)
+            // Ends once btnResetuj_Click has put a new worker in its place.
+            while (sender == bkgW)
             {
                 // Pruefen ob Aenderungen eingepflegt werden muessen UND ob die UI Arbeiter beschaeftigt sind
                 if (NeedToUpdate && !WorkInProgress)

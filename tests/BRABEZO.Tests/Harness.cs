@@ -145,9 +145,11 @@ namespace BRABEZO.Tests
             }
         }
 
+        /// <summary>Closes the window and ends its worker, as the end of the process would.</summary>
         public void Dispose()
         {
             Ui.Run(() => Form.Close());
+            this["bkgW"] = null;
         }
     }
 
