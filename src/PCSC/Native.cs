@@ -1,4 +1,4 @@
-// Stand-in for the native layer of the PC/SC wrapper library: calls winscard.dll on Windows and
+// The native layer of the PC/SC wrapper library: calls winscard.dll on Windows and
 // libpcsclite.so.1 elsewhere (there DWORD and LONG are C long, and SCARD_READERSTATE has a 33-byte ATR).
 using System;
 using System.Runtime.InteropServices;

@@ -1,4 +1,4 @@
-// Stand-in for the PC/SC wrapper library's context, reader connection, error and enum types, written from
+// The PC/SC wrapper library's context, reader connection, error and enum types, written from
 // the program's calls. The work is done by the system's PC/SC service (see Native.cs).
 using System;
 

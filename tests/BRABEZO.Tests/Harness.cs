@@ -145,11 +145,17 @@ namespace BRABEZO.Tests
             }
         }
 
-        /// <summary>Closes the window and ends its worker, as the end of the process would.</summary>
+        /// <summary>Ends the worker and its last pass, then closes the window (the process would end here).</summary>
         public void Dispose()
         {
-            Ui.Run(() => Form.Close());
+            var worker = (System.ComponentModel.BackgroundWorker)this["bkgW"];
             this["bkgW"] = null;
+            var sw = Stopwatch.StartNew();
+            while ((worker.IsBusy || (bool)this["WorkInProgress"]) && sw.ElapsedMilliseconds < 30000)
+            {
+                Thread.Sleep(100);
+            }
+            Ui.Run(() => Form.Close());
         }
     }
 
@@ -168,6 +174,8 @@ namespace BRABEZO.Tests
             Directory.CreateDirectory(Path.Combine(Work, "test"));
             Image = Path.Combine(Work, "test", id + "-" + slot + ".json");
             JObject img = JObject.Parse(File.ReadAllText(Path.Combine(Work, "cards", id + ".json")));
+            // The made cards' PINs, whatever a manual run has done to the originals.
+            img["pins"] = JObject.Parse("{'user':{'value':'1234','tries':5,'max':5},'role3':{'value':'1234','tries':5,'max':5},'puk':{'value':'12345678','tries':3,'max':3}}");
             if (edit != null)
             {
                 edit(img);

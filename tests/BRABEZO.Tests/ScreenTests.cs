@@ -99,6 +99,23 @@ namespace BRABEZO.Tests
         }
 
         [Fact]
+        public void TheEyeButtonShowsTheTypedPinWhileItIsHeld()
+        {
+            using (var app = new App())
+            {
+                app.WaitState("09");
+                app.Call("btnPromeniPIN_Click", null, EventArgs.Empty);
+                Control eye = app.Ctl("btnShowNoviPin");
+                var args = new object[] { new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0) };
+                const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+                Ui.Run(() => typeof(Control).GetMethod("OnMouseDown", flags).Invoke(eye, args));
+                Assert.Equal('\0', Ui.Run(() => ((TextBox)app.Ctl("tbNoviPin")).PasswordChar));
+                Ui.Run(() => typeof(Control).GetMethod("OnMouseUp", flags).Invoke(eye, args));
+                Assert.Equal('*', Ui.Run(() => ((TextBox)app.Ctl("tbNoviPin")).PasswordChar));
+            }
+        }
+
+        [Fact]
         public void StateChangesGoToTheDiagnosticLogWhenTheConfigEnablesIt()
         {
             string log = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "GARSAZA",

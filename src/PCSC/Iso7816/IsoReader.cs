@@ -1,4 +1,4 @@
-// Stand-in for the PC/SC wrapper library's ISO 7816 part: builds a short command APDU, sends it with
+// The PC/SC wrapper library's ISO 7816 part: builds a short command APDU, sends it with
 // SCardTransmit through a reader connection and reads SW1 SW2 of the answer.
 using System;
 

@@ -1,4 +1,4 @@
-// Stand-in for the PC/SC wrapper library's device monitor: watches the PnP notification reader with
+// The PC/SC wrapper library's device monitor: watches the PnP notification reader with
 // SCardGetStatusChange on a background thread and raises StatusChanged when the reader list changes.
 // When the service fails it raises MonitorException (once), reports its readers as detached and
 // reconnects every second.

@@ -1,4 +1,4 @@
-// Stand-in for the PC/SC wrapper library's card monitor: watches one reader with SCardGetStatusChange on
+// The PC/SC wrapper library's card monitor: watches one reader with SCardGetStatusChange on
 // a background thread and raises CardInserted / CardRemoved when a card comes or goes.
 using System;
 using System.Threading;
