@@ -145,7 +145,11 @@ namespace BRABEZO.Tests
             }
         }
 
-        /// <summary>Ends the worker and its last pass, then closes the window (the process would end here).</summary>
+        /// <summary>
+        /// Ends the worker and its last pass, then hides the window and runs its closing handler (the process
+        /// would end here). The window is not destroyed: Mono's X11 driver stumbles over destroyed windows of
+        /// earlier forms while it creates new ones.
+        /// </summary>
         public void Dispose()
         {
             var worker = (System.ComponentModel.BackgroundWorker)this["bkgW"];
@@ -155,7 +159,10 @@ namespace BRABEZO.Tests
             {
                 Thread.Sleep(100);
             }
-            Ui.Run(() => Form.Close());
+            // The pass shows its state and restarts the monitors after WorkInProgress falls.
+            Thread.Sleep(1000);
+            Ui.Run(() => Form.Hide());
+            Call("WQSCDMAN_FormClosed", null, null);
         }
     }
 

@@ -31,26 +31,24 @@ namespace BRABEZO.Tests
         [Fact]
         public void WithoutTheDotNetReleaseValueTheEnvironmentScreenShows()
         {
-            const string key = @"SOFTWARE\Microsoft\NET Framework Setup\NDP\v4\Full";
-            using (RegistryKey k = Registry.LocalMachine.OpenSubKey(key, true))
+            // One handle deletes and restores the value, so no stale copy of the key is written back later.
+            using (RegistryKey k = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\v4\Full", true))
             {
+                object release = k.GetValue("Release");
                 k.DeleteValue("Release");
                 k.Flush();
-            }
-            try
-            {
-                using (var app = new App())
+                try
                 {
-                    app.WaitState("25");
-                    Assert.StartsWith("За рад апликације потребни су .NET Framework 4.5", app.Text("lblNOkPoruka"));
-                    Assert.False(app.Shown("btnResetuj"));
+                    using (var app = new App())
+                    {
+                        app.WaitState("25");
+                        Assert.StartsWith("За рад апликације потребни су .NET Framework 4.5", app.Text("lblNOkPoruka"));
+                        Assert.False(app.Shown("btnResetuj"));
+                    }
                 }
-            }
-            finally
-            {
-                using (RegistryKey k = Registry.LocalMachine.CreateSubKey(key))
+                finally
                 {
-                    k.SetValue("Release", 528040);
+                    k.SetValue("Release", release);
                     k.Flush();
                 }
             }
