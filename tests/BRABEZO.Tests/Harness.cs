@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -120,7 +121,8 @@ namespace BRABEZO.Tests
             while (sw.ElapsedMilliseconds < ms)
             {
                 // State 25 starts no worker, so its first update stays pending.
-                bool settled = (string)this["State"] == state && (state == "25" || !(bool)this["NeedToUpdate"]) && !(bool)this["WorkInProgress"];
+                bool settled = (string)this["State"] == state && (state == "25" || !(bool)this["NeedToUpdate"]) && !(bool)this["WorkInProgress"]
+                    && Ui.Run(() => InFront(state));
                 calm = settled ? calm + 1 : 0;
                 if (calm == 5)
                 {
@@ -129,6 +131,14 @@ namespace BRABEZO.Tests
                 Thread.Sleep(100);
             }
             throw new TimeoutException("state " + this["State"] + ", expected " + state);
+        }
+
+        /// <summary>Whether the panel that the state names is the one in front.</summary>
+        private bool InFront(string state)
+        {
+            JToken d = ((JArray)this["jStatesTransitions"]).First(x => (string)x["stateName"] == state);
+            Control panel = Ctl((string)d["activePanel"]);
+            return panel.Parent.Controls.GetChildIndex(panel) == 0;
         }
 
         /// <summary>Waits for a condition read on the UI thread.</summary>
