@@ -907,6 +907,8 @@ namespace BRABEZO
                 return;
             }
             HideAllPotvrdaZanavljanjaControls();
+            // The error screen keeps the error that ShowError has just written.
+            lblZanavljanjeGreska.Visible = true;
         }
 
     }

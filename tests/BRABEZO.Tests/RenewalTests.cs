@@ -78,7 +78,7 @@ namespace BRABEZO.Tests
 
                 app.Type("tbVerifPIN", "1234");
                 app.Click("btnEnterPINforCheck");
-                app.WaitFor(() => (string)app["State30Phase"] == "Greska");
+                app.WaitFor(() => (string)app["State30Phase"] == "Greska" && app.Ctl("lblZanavljanjeGreska").Visible);
                 Assert.Equal("Грешка: ClientError — Ne mogu da procitam naziv kontejnera privatnog kljuca starog sertifikata.", app.Text("lblZanavljanjeGreska"));
             }
         }
