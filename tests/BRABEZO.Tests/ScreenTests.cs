@@ -93,6 +93,9 @@ namespace BRABEZO.Tests
                 app.Type("tbPotvrdaPin", "12345678");
                 Assert.Equal((first + 4).ToString("00"), (string)app["State"]);
                 Assert.True(Ui.Run(() => app.Ctl("btnPotvrdi").Enabled));
+
+                app.Click("btnNazad");
+                app.WaitState("09");
             }
         }
 
