@@ -29,16 +29,17 @@ namespace BRABEZO.Tests
         public void RenewalFollowsTheRequestTheCaHasThroughOtpAndIssue()
         {
             File.Delete(Path.Combine(Card.Work, "ca-state.json"));
-            File.Delete(Path.Combine(Card.Work, "opened-urls.txt"));
+            string urls = Path.Combine(Card.Work, "opened-urls.txt");
+            File.Delete(urls);
             using (var app = new App())
             using (var card = new Card("qscd2048"))
             {
                 app.WaitState("26");
                 app.Call("lnkZanoviPoruka_LinkClicked", null, null);
                 app.Click("btnPomocZan");
-                app.WaitFor(() => File.Exists(Path.Combine(Card.Work, "opened-urls.txt")) && File.ReadAllLines(Path.Combine(Card.Work, "opened-urls.txt")).Length == 2);
+                app.WaitFor(() => File.Exists(urls) && File.ReadAllLines(urls).Length == 2);
                 Assert.Equal(new[] { "https://help.example/repo/ObnovaSertifikata.pdf", "https://docs.cardvendor.example/repo/AplikacijaZaPromenuPina.pdf" },
-                    File.ReadAllLines(Path.Combine(Card.Work, "opened-urls.txt")));
+                    File.ReadAllLines(urls));
 
                 Renew(app, "Intro");
                 Assert.Contains("CN=" + (string)app["SelOwner"], app.Text("lblZanavljanjeAtributi"));
