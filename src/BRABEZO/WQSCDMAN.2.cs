@@ -627,6 +627,7 @@ namespace BRABEZO
             {
                 lblUnosPin830.Text = Translate("UnosPIN");
                 btnEnterPINforCheck.Text = Translate("Potvrdi");
+                btnOdustaniPIN.Text = Translate("Odustani");
                 UnosPINZaVerif.Visible = true;
                 tbVerifPIN.Focus();
                 PinCached = "";

@@ -165,6 +165,7 @@ namespace BRABEZO.Tests
             using (new Card("idprime830b"))
             {
                 app.WaitFor(() => app.Ctl("UnosPINZaVerif").Visible);
+                Assert.Equal("Одустани", app.Text("btnOdustaniPIN"));
                 app.Type("tbVerifPIN", pin);
                 app.Click("btnEnterPINforCheck");
                 app.WaitState("01");
