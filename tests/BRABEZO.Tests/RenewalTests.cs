@@ -99,8 +99,8 @@ namespace BRABEZO.Tests
                 " def do_POST(s):\n  s.rfile.read(int(s.headers['Content-Length'])); s.send_response(200); s.end_headers(); s.wfile.write(b'no json')\n" +
                 "v=h.HTTPServer(('127.0.0.1',8443),H); c=ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)\n" +
                 "c.load_cert_chain(sys.argv[1]+'/tls.crt',sys.argv[1]+'/tls.key'); v.socket=c.wrap_socket(v.socket,server_side=True); v.handle_request()\n";
-            File.WriteAllText(Path.Combine(Card.Work, "test", "nojson.py"), py);
-            var start = new ProcessStartInfo("python3", "\"" + Path.Combine(Card.Work, "test", "nojson.py") + "\" " + Card.Work) { UseShellExecute = false };
+            File.WriteAllText(Path.Combine(Card.Work, "nojson.py"), py);
+            var start = new ProcessStartInfo("python3", "\"" + Path.Combine(Card.Work, "nojson.py") + "\" " + Card.Work) { UseShellExecute = false };
             using (Process p = Process.Start(start))
             {
                 System.Threading.Thread.Sleep(1000);
