@@ -579,7 +579,7 @@ namespace BRABEZO
                 int min = miniVersion.Length > 1 ? int.Parse(miniVersion[1]) : 0;
                 int extra = miniVersion.Length > 2 ? int.Parse(miniVersion[2]) : 0;
                 int build = miniVersion.Length > 3 ? int.Parse(miniVersion[3]) : 0;
-                int local = (maj << 24) | (min << 16) | (extra << 8) | build;
+                Version local = new Version(maj, min, extra, build);
 
                 //Installed minidriver version
                 System.IO.FileInfo fin = new System.IO.FileInfo(Environment.SystemDirectory + "/axaltocm.dll");
@@ -595,7 +595,7 @@ namespace BRABEZO
                 min = installed.Length > 1 ? int.Parse(installed[1]) : 0;
                 extra = installed.Length > 2 ? int.Parse(installed[2]) : 0;
                 build = installed.Length > 3 ? int.Parse(installed[3]) : 0;
-                int instver = (maj << 24) | (min << 16) | (extra << 8) | build;
+                Version instver = new Version(maj, min, extra, build);
 
                 if (instver >= local)
                     ret = true;

@@ -63,6 +63,16 @@ namespace BRABEZO.Tests
             }
         }
 
+        [Fact]
+        public void AnOlderMinidriverVersionWithAPartAbove255PassesTheCheck()
+        {
+            // 7.4000 is older than the installed 8.0.0.0.
+            using (var app = new App(a => ((JObject)a["jCardData"])["MinidriverVersion"] = "7.4000.0.0"))
+            {
+                app.WaitState("09");
+            }
+        }
+
         [Theory]
         [InlineData("btnPromeniPIN_Click", 11)]
         [InlineData("btnOtkljucajUredjaj_Click", 18)]
