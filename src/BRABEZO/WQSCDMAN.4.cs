@@ -47,7 +47,7 @@ namespace BRABEZO
                 minidriverModule = new MinidriverModule("axaltocm.dll", this.SelReader, true);
                 if (this.MainPinState == "11")
                 {
-                    if (this.SelCardName.IndexOf("QSCD") > 0)
+                    if (this.SelCardName.IndexOf("QSCD") >= 0)
                     {
                         result = minidriverModule.ChangeRolePinByRoleEx(
                      USER_PIN_ID.PIN_ID_ROLE_3,
@@ -143,7 +143,7 @@ namespace BRABEZO
                         this.ProcessState();
                         return;
                     }
-                    if (this.SelCardName.IndexOf("QSCD") > 0)
+                    if (this.SelCardName.IndexOf("QSCD") >= 0)
                     {
                         iscardContext.ConnectReader(this.SelReader, SCardShareMode.Shared, SCardProtocol.Any);
                         try

@@ -110,10 +110,12 @@ namespace BRABEZO.Tests
             app.Click("btnPotvrdi");
         }
 
-        [Fact]
-        public void ChangingThePinCountsAWrongPinThenSetsTheNewOne()
+        [Theory]
+        [InlineData("IDPrime 940 QSCD")]
+        [InlineData("QSCD IDPrime 940")]
+        public void ChangingThePinCountsAWrongPinThenSetsTheNewOne(string name)
         {
-            using (var app = new App())
+            using (var app = new App(a => ((JObject)a["jCardData"])["CommonNames"]["IDPrime 940"] = name))
             using (var card = new Card("qscd4096"))
             {
                 app.WaitState("03");
