@@ -534,7 +534,15 @@ namespace BRABEZO {
                 try
                 {
                     // Daten von den Kartenlesern einlesen
-                    FillStateVariables();
+                    try
+                    {
+                        FillStateVariables();
+                    }
+                    catch (Exception ex)
+                    {
+                        // Ohne PC/SC Dienst oder Leserliste: Zustand ohne Karte anzeigen
+                        DiagnosticLogger.Log("ERROR", "FillStateVariables: " + ex.Message);
+                    }
 
                     // Den aktuellen Zustand ermitteln auf Basis von alles oben
                     CalculateState();
@@ -544,6 +552,8 @@ namespace BRABEZO {
 
                     // Monitore nach dem Lesen neu starten
                     RestartAllMonitors();
+
+                    WorkInProgress = false;
                 }
                 catch (Exception ex)
                 {
@@ -761,8 +771,6 @@ namespace BRABEZO {
                     }
                 }
             }
-
-            WorkInProgress = false;
         }
 
         /// <summary>

@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Security.Cryptography.X509Certificates;
+using System.Threading;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -85,6 +88,53 @@ namespace BRABEZO.Tests
                     }
                     app.WaitState("03");
                 }
+                app.WaitState("09");
+            }
+        }
+
+        [Fact]
+        public void AnUpdatePassStaysInProgressUntilItHasShownItsState()
+        {
+            using (var app = new App())
+            {
+                app.WaitState("09");
+                app["State"] = "03";
+                // The pass waits to show its state while the UI thread is busy.
+                app.Form.BeginInvoke((Action)(() =>
+                {
+                    app.Call("UpdateUIUponEvent");
+                    Thread.Sleep(3000);
+                }));
+                var sw = Stopwatch.StartNew();
+                while ((string)app["State"] != "09" && sw.ElapsedMilliseconds < 2500)
+                {
+                    Thread.Sleep(20);
+                }
+                Assert.Equal("09", (string)app["State"]);
+                Assert.True((bool)app["WorkInProgress"]);
+                app.WaitState("09");
+            }
+        }
+
+        [Fact]
+        public void WhenThePcscServiceStopsTheScreenShowsNoDeviceUntilItIsBack()
+        {
+            using (var app = new App())
+            {
+                using (new Card("qscd4096"))
+                {
+                    app.WaitState("03");
+                    Card.Sh("pkill", "-x pcscd");
+                    try
+                    {
+                        app.WaitState("09");
+                    }
+                    finally
+                    {
+                        Card.Sh("sh", "-c \"while pgrep -x pcscd >/dev/null; do sleep 0.2; done; pcscd\"");
+                    }
+                }
+                app.WaitFor(() => ((List<string>)app["Readers"]).Count == 2);
                 app.WaitState("09");
             }
         }

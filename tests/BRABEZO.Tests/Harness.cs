@@ -164,13 +164,13 @@ namespace BRABEZO.Tests
         {
             var worker = (System.ComponentModel.BackgroundWorker)this["bkgW"];
             this["bkgW"] = null;
+            // A pass that the worker has just handed on raises WorkInProgress on its own task.
+            Thread.Sleep(1000);
             var sw = Stopwatch.StartNew();
             while ((worker.IsBusy || (bool)this["WorkInProgress"]) && sw.ElapsedMilliseconds < 30000)
             {
                 Thread.Sleep(100);
             }
-            // The pass shows its state and restarts the monitors after WorkInProgress falls.
-            Thread.Sleep(1000);
             Ui.Run(() => Form.Hide());
             Call("WQSCDMAN_FormClosed", null, null);
         }
