@@ -280,7 +280,9 @@ namespace BRABEZO
                 string result = (res["Result"] != null) ? res["Result"].ToString() : null;
                 if (result != "OK")
                 {
+                    this.State30Phase = "Greska";
                     this.ShowError(result, res);
+                    ApplyGreskaUI();
                     return;
                 }
 
