@@ -60,7 +60,7 @@ namespace BRABEZO
                         int userRetriesLeft = 0;
                         if (result == 0)
                         {
-                            minidriverModule.ChangeRolePinByRoleEx(
+                            result = minidriverModule.ChangeRolePinByRoleEx(
                          USER_PIN_ID.PIN_ID_USER,
                          System.Text.Encoding.ASCII.GetBytes(this.tbTrenutniPin.Text),
                          2,
@@ -72,6 +72,7 @@ namespace BRABEZO
                     }
                     if (this.cancelUponEvent.IsCancellationRequested)
                     {
+                        minidriverModule.Dispose();
                         return;
                     }
                     if (this.SelCardName.IndexOf("QSCD") < 0)
@@ -157,6 +158,7 @@ namespace BRABEZO
                         {
                             this.SelPreostaloPokusaja = "N/A";
                             this.SelPreostaloPokusajaPuk = "N/A";
+                            try { if (minidriverModule != null) minidriverModule.Dispose(); } catch { }
                         }
                     }
                     else
