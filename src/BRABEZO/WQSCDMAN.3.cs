@@ -472,7 +472,9 @@ namespace BRABEZO
             if (((Button)sender).Enabled)
             {
                 var rm = BRABEZO.Properties.Resources.ResourceManager;
+                Image old = (sender as Button).BackgroundImage;
                 (sender as Button).BackgroundImage = (Bitmap)rm.GetObject("dugmic_hover");
+                old?.Dispose();
             }
         }
 
@@ -481,7 +483,9 @@ namespace BRABEZO
             if (((Button)sender).Enabled)
             {
                 var rm = BRABEZO.Properties.Resources.ResourceManager;
+                Image old = (sender as Button).BackgroundImage;
                 (sender as Button).BackgroundImage = (Bitmap)rm.GetObject("dugmic_active");
+                old?.Dispose();
             }
         }
 
@@ -490,7 +494,9 @@ namespace BRABEZO
             if (((Button)sender).Enabled)
             {
                 var rm = BRABEZO.Properties.Resources.ResourceManager;
+                Image old = (sender as Button).BackgroundImage;
                 (sender as Button).BackgroundImage = (Bitmap)rm.GetObject("dugmic_veliki_hover");
+                old?.Dispose();
             }
         }
 
@@ -499,7 +505,9 @@ namespace BRABEZO
             if (((Button)sender).Enabled)
             {
                 var rm = BRABEZO.Properties.Resources.ResourceManager;
+                Image old = (sender as Button).BackgroundImage;
                 (sender as Button).BackgroundImage = (Bitmap)rm.GetObject("dugmic_veliki_active");
+                old?.Dispose();
             }
         }
 
