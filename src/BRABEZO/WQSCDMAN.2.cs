@@ -799,8 +799,9 @@ namespace BRABEZO
 
                 BuildBranchA();
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
+                DiagnosticLogger.Log("ERROR", "Renewal check: " + ex.Message);
                 ProcessState();
             }
             finally
