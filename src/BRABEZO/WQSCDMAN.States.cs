@@ -734,7 +734,7 @@ namespace BRABEZO
                     LastState = State;
                     State = "30";
                     ProcessState();
-                    BuildBranchA();
+                    EnterIntroPhase();
                     return;
                 }
 
@@ -751,7 +751,7 @@ namespace BRABEZO
                     LastState = State;
                     State = "30";
                     ProcessState();
-                    BuildBranchA();
+                    EnterIntroPhase();
                     return;
                 }
 
@@ -778,14 +778,14 @@ namespace BRABEZO
 
                 if (status == "NoRequest")
                 {
-                    BuildBranchA();
+                    EnterIntroPhase();
                     return;
                 }
 
                 if (status == "Pending")
                 {
                     SelRequestId = availResponse["RequestId"]?.Value<int>() ?? 0;
-                    BuildBranchB();
+                    EnterPendingMessagePhase();
                     return;
                 }
 
@@ -793,11 +793,11 @@ namespace BRABEZO
                 {
                     SelRequestId = availResponse["RequestId"]?.Value<int>() ?? 0;
                     string certB64 = availResponse["Certificate"]?.ToString();
-                    BuildBranchC(certB64);
+                    EnterIssuedMessagePhase(certB64);
                     return;
                 }
 
-                BuildBranchA();
+                EnterIntroPhase();
             }
             catch (System.Exception ex)
             {
@@ -811,7 +811,7 @@ namespace BRABEZO
             }
         }
 
-        void BuildBranchA()
+        void EnterIntroPhase()
         {
             State30Phase = "Intro";
             State30LastErrorKey = null;
@@ -819,7 +819,7 @@ namespace BRABEZO
             ApplyIntroUI();
         }
 
-        void BuildBranchB()
+        void EnterPendingMessagePhase()
         {
             State30Phase = "PendingMessage";
             State30LastErrorKey = null;
@@ -827,7 +827,7 @@ namespace BRABEZO
             ApplyPendingMessageUI();
         }
 
-        void BuildBranchC(string certB64)
+        void EnterIssuedMessagePhase(string certB64)
         {
             State30Phase = "IssuedMessage";
             State30LastErrorKey = null;
