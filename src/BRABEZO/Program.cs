@@ -58,11 +58,11 @@ namespace BRABEZO
                     if (!System.IO.File.Exists(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\GARSAZA\\MinidriverInteropLib.dll"))
                     {
                         System.IO.File.WriteAllBytes(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\GARSAZA\\MinidriverInteropLib.dll", ba);
-                        using (System.IO.Stream resFilestream2 = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("BRABEZO.Resources.chaindes.dll"))
+                        using (System.IO.Stream chaindesStream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("BRABEZO.Resources.chaindes.dll"))
                         {
-                            byte[] ba2 = new byte[resFilestream2.Length];
-                            resFilestream2.Read(ba2, 0, ba2.Length);
-                            System.IO.File.WriteAllBytes(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\GARSAZA\\chaindes.dll", ba2);
+                            byte[] chaindesBytes = new byte[chaindesStream.Length];
+                            chaindesStream.Read(chaindesBytes, 0, chaindesBytes.Length);
+                            System.IO.File.WriteAllBytes(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\GARSAZA\\chaindes.dll", chaindesBytes);
                         }
                     }
                     // Loaded from the copy in the folder, whether it was just written or left

@@ -119,9 +119,9 @@ namespace BRABEZO
             {
                 return;
             }
-            using (ISCardContext iscardContext = ContextFactory.Instance.Establish(SCardScope.User))
+            using (ISCardContext ctx = ContextFactory.Instance.Establish(SCardScope.User))
             {
-                if (iscardContext.ConnectReader(this.SelReader, SCardShareMode.Shared, SCardProtocol.Any).IsConnected)
+                if (ctx.ConnectReader(this.SelReader, SCardShareMode.Shared, SCardProtocol.Any).IsConnected)
                 {
                     if (result == 0)
                     {
@@ -146,12 +146,12 @@ namespace BRABEZO
                     }
                     if (this.SelCardName.IndexOf("QSCD") >= 0)
                     {
-                        iscardContext.ConnectReader(this.SelReader, SCardShareMode.Shared, SCardProtocol.Any);
+                        ctx.ConnectReader(this.SelReader, SCardShareMode.Shared, SCardProtocol.Any);
                         try
                         {
                             minidriverModule = new MinidriverModule("axaltocm.dll", this.SelReader, true);
-                            this.SelPreostaloPokusaja = this.readPINRetriesCount(this.SelReader, iscardContext, 131, minidriverModule);
-                            this.SelPreostaloPokusajaPuk = this.readPINRetriesCount(this.SelReader, iscardContext, 132, minidriverModule);
+                            this.SelPreostaloPokusaja = this.readPINRetriesCount(this.SelReader, ctx, 131, minidriverModule);
+                            this.SelPreostaloPokusajaPuk = this.readPINRetriesCount(this.SelReader, ctx, 132, minidriverModule);
                             minidriverModule.Dispose();
                         }
                         catch
@@ -194,7 +194,7 @@ namespace BRABEZO
 
         private static readonly Regex JmbgRegex = new Regex(@"SERIALNUMBER=PNORS-(?<v>\d{13})", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
-        private static readonly Regex JikRegex2 = new Regex(@"(?<v>(?:ESUFL|ESUPL)\d{12})", RegexOptions.Compiled);
+        private static readonly Regex JikRegex = new Regex(@"(?<v>(?:ESUFL|ESUPL)\d{12})", RegexOptions.Compiled);
 
         private static readonly Regex MaticniBrojRegex = new Regex(@"(?:OID\.)?2\.5\.4\.97=MB:RS-(?<v>\d+)", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
@@ -208,7 +208,7 @@ namespace BRABEZO
     {
         ExecuteActionFromMenu(new MethodInvoker(delegate
         {
-            string errSb = "";
+            string error = "";
             try
             {
                 int totalContainers = this.SelTotalContainers;
@@ -226,9 +226,9 @@ namespace BRABEZO
                 MinidriverModule m = new MinidriverModule("axaltocm.dll", this.SelReader, true);
                 try
                 {
-                    if (m.WriteCardFile(this.UserPINCached, "mscp", certFile, izdatiCert, ref errSb) != 0)
+                    if (m.WriteCardFile(this.UserPINCached, "mscp", certFile, izdatiCert, ref error) != 0)
                     {
-                        throw new Exception("Greska pri upisu sertifikata na karticu: " + errSb);
+                        throw new Exception("Greska pri upisu sertifikata na karticu: " + error);
                     }
                 }
                 finally
@@ -237,13 +237,13 @@ namespace BRABEZO
                 }
 
                 UpdateProgress(2, 6, "ProgressSetDefault");
-                errSb = "";
+                error = "";
                 m = new MinidriverModule("axaltocm.dll", this.SelReader, true);
                 try
                 {
-                    if (m.SetDefaultAndValidContainerEx(group.SignContainerIndex, this.UserPINCached, totalContainers, ref errSb) != 0)
+                    if (m.SetDefaultAndValidContainerEx(group.SignContainerIndex, this.UserPINCached, totalContainers, ref error) != 0)
                     {
-                        throw new Exception("Greska pri postavljanju default kontejnera: " + errSb);
+                        throw new Exception("Greska pri postavljanju default kontejnera: " + error);
                     }
                 }
                 finally
@@ -290,13 +290,13 @@ namespace BRABEZO
 
                 UpdateProgress(5, 6, "ProgressBrisanjeSign");
                 string oldSignCertFile = CardWriteHelper.GetSignCertFileName(group.OldSignContainerIndex);
-                errSb = "";
+                error = "";
                 m = new MinidriverModule("axaltocm.dll", this.SelReader, true);
                 try
                 {
-                    if (m.DeleteContainer(group.OldSignContainerIndex, oldSignCertFile, null, this.UserPINCached, totalContainers, ref errSb) != 0)
+                    if (m.DeleteContainer(group.OldSignContainerIndex, oldSignCertFile, null, this.UserPINCached, totalContainers, ref error) != 0)
                     {
-                        throw new Exception("Greska pri brisanju starog signing kontejnera: " + errSb);
+                        throw new Exception("Greska pri brisanju starog signing kontejnera: " + error);
                     }
                 }
                 finally
@@ -305,13 +305,13 @@ namespace BRABEZO
                 }
 
                 UpdateProgress(6, 6, "ProgressBrisanjeCrypt");
-                errSb = "";
+                error = "";
                 m = new MinidriverModule("axaltocm.dll", this.SelReader, true);
                 try
                 {
-                    if (m.DeleteContainer(group.OldCryptContainerIndex, null, null, this.UserPINCached, totalContainers, ref errSb) != 0)
+                    if (m.DeleteContainer(group.OldCryptContainerIndex, null, null, this.UserPINCached, totalContainers, ref error) != 0)
                     {
-                        throw new Exception("Greska pri brisanju starog encryption kontejnera: " + errSb);
+                        throw new Exception("Greska pri brisanju starog encryption kontejnera: " + error);
                     }
                 }
                 finally
@@ -375,13 +375,13 @@ namespace BRABEZO
                 var group = ContainerNameHelper.ResolveNewGroup(this.SelThumbprint, this.SelSerialNumber, totalContainers);
 
                 UpdateProgress(1, 5, "ProgressGenerisanjeSign");
-                string errSb = "";
+                string error = "";
                 MinidriverModule m = new MinidriverModule("axaltocm.dll", this.SelReader, true);
                 try
                 {
-                    if (m.GenerateRSAKeyPair(group.SignContainerIndex, group.SignContainer, 4096, RSA_KEY_TYPE.AT_KEYSIG, false, this.UserPINCached, this.UserPINCached, totalContainers, ref errSb) != 0)
+                    if (m.GenerateRSAKeyPair(group.SignContainerIndex, group.SignContainer, 4096, RSA_KEY_TYPE.AT_KEYSIG, false, this.UserPINCached, this.UserPINCached, totalContainers, ref error) != 0)
                     {
-                        throw new Exception("Greska pri generisanju signing kljuca: " + errSb);
+                        throw new Exception("Greska pri generisanju signing kljuca: " + error);
                     }
                 }
                 finally
@@ -390,13 +390,13 @@ namespace BRABEZO
                 }
 
                 UpdateProgress(2, 5, "ProgressGenerisanjeEnc");
-                errSb = "";
+                error = "";
                 m = new MinidriverModule("axaltocm.dll", this.SelReader, true);
                 try
                 {
-                    if (m.GenerateRSAKeyPair(group.CryptContainerIndex, group.CryptContainer, 4096, RSA_KEY_TYPE.AT_KEYEXC, false, this.UserPINCached, this.UserPINCached, totalContainers, ref errSb) != 0)
+                    if (m.GenerateRSAKeyPair(group.CryptContainerIndex, group.CryptContainer, 4096, RSA_KEY_TYPE.AT_KEYEXC, false, this.UserPINCached, this.UserPINCached, totalContainers, ref error) != 0)
                     {
-                        throw new Exception("Greska pri generisanju encryption kljuca: " + errSb);
+                        throw new Exception("Greska pri generisanju encryption kljuca: " + error);
                     }
                 }
                 finally

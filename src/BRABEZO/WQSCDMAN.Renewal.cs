@@ -403,7 +403,7 @@ namespace BRABEZO
 
         string ExtractJik(X509Certificate2 cert)
         {
-            Match m = JikRegex2.Match(cert.SubjectName.Name);
+            Match m = JikRegex.Match(cert.SubjectName.Name);
             return m.Success ? m.Groups["v"].Value.Trim() : "";
         }
 
@@ -421,7 +421,7 @@ namespace BRABEZO
 
         private void WQSCDMAN_FormClosed(object sender, FormClosedEventArgs e)
         {
-            unhandeledEvent.Cancel();
+            cancelUponEventSource.Cancel();
             stopMonitor();  // Obvezno zaustavi PC/SC monitor pre ugasenja app-a
             if (deviceMonitor != null)
             {
@@ -441,7 +441,7 @@ namespace BRABEZO
             DiagnosticLogger.Log("RESET", "User triggered subsystem reset from State=" + State);
             try
             {
-                if (unhandeledEvent != null) unhandeledEvent.Cancel();
+                if (cancelUponEventSource != null) cancelUponEventSource.Cancel();
                 stopMonitor();
             }
             catch (Exception ex)
@@ -449,8 +449,8 @@ namespace BRABEZO
                 DiagnosticLogger.Log("ERROR", "Reset cleanup: " + ex.Message);
             }
 
-            unhandeledEvent = new CancellationTokenSource();
-            cancelUponEvent = unhandeledEvent.Token;
+            cancelUponEventSource = new CancellationTokenSource();
+            cancelUponEvent = cancelUponEventSource.Token;
 
             NeedToUpdate = true;
             WorkInProgress = false;

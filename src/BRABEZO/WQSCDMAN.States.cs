@@ -42,25 +42,25 @@ namespace BRABEZO
     {
         void CheckCardType()
         {
-            JObject state10 = (JObject)jCardData["T0"];
-            JObject state11 = (JObject)jCardData["T1"];
+            JObject t0Atrs = (JObject)jCardData["T0"];
+            JObject t1Atrs = (JObject)jCardData["T1"];
 
 
-            if (state10.Properties().FirstOrDefault(x => x.Value.ToString() == NewAtrCode) != null)
+            if (t0Atrs.Properties().FirstOrDefault(x => x.Value.ToString() == NewAtrCode) != null)
             {
-                NewCardName = state10.Properties().FirstOrDefault(x => x.Value.ToString() == NewAtrCode).Name;
+                NewCardName = t0Atrs.Properties().FirstOrDefault(x => x.Value.ToString() == NewAtrCode).Name;
             }
-            else if (state11.Properties().FirstOrDefault(x => x.Value.ToString() == NewAtrCode) != null)
+            else if (t1Atrs.Properties().FirstOrDefault(x => x.Value.ToString() == NewAtrCode) != null)
             {
-                NewCardName = state11.Properties().FirstOrDefault(x => x.Value.ToString() == NewAtrCode).Name;
+                NewCardName = t1Atrs.Properties().FirstOrDefault(x => x.Value.ToString() == NewAtrCode).Name;
             }
-            else if (state10.Properties().FirstOrDefault(x => x.Value.ToString().Substring(6) == NewAtrCode.Substring(6)) != null)
+            else if (t0Atrs.Properties().FirstOrDefault(x => x.Value.ToString().Substring(6) == NewAtrCode.Substring(6)) != null)
             {
-                NewCardName = state10.Properties().FirstOrDefault(x => x.Value.ToString().Substring(6) == NewAtrCode.Substring(6)).Name;
+                NewCardName = t0Atrs.Properties().FirstOrDefault(x => x.Value.ToString().Substring(6) == NewAtrCode.Substring(6)).Name;
             }
-            else if (state11.Properties().FirstOrDefault(x => x.Value.ToString().Substring(6) == NewAtrCode.Substring(6)) != null)
+            else if (t1Atrs.Properties().FirstOrDefault(x => x.Value.ToString().Substring(6) == NewAtrCode.Substring(6)) != null)
             {
-                NewCardName = state11.Properties().FirstOrDefault(x => x.Value.ToString().Substring(6) == NewAtrCode.Substring(6)).Name;
+                NewCardName = t1Atrs.Properties().FirstOrDefault(x => x.Value.ToString().Substring(6) == NewAtrCode.Substring(6)).Name;
             }
             else
             {
@@ -93,11 +93,11 @@ namespace BRABEZO
             }
             else if ((ActiveCards == 1) && (SelCardName != string.Empty) && (SelCardType != string.Empty) && (SelReader != string.Empty) && (SelSerialNumber != string.Empty) && (SelOwner != string.Empty))
             {
-                int told;
+                int tries;
 
                 if (SelCardName.IndexOf("SSCD") >= 0)
                 {
-                    if ((int.TryParse(SelRemainPIN, out told) && (int.Parse(SelRemainPIN) > 0)) || ((SelCardName.IndexOf("SSCD") >= 0) && SelRemainPIN == "N/A"))
+                    if ((int.TryParse(SelRemainPIN, out tries) && (int.Parse(SelRemainPIN) > 0)) || ((SelCardName.IndexOf("SSCD") >= 0) && SelRemainPIN == "N/A"))
                     {
                         State = "01";
                     }
@@ -106,15 +106,15 @@ namespace BRABEZO
                         State = "02";
                     }
                 }
-                else if ((SelCardName.IndexOf("QSCD") >= 0) && int.TryParse(SelRemainPIN, out told) && (int.Parse(SelRemainPIN) >= 0))
+                else if ((SelCardName.IndexOf("QSCD") >= 0) && int.TryParse(SelRemainPIN, out tries) && (int.Parse(SelRemainPIN) >= 0))
                 {
-                    if (int.TryParse(SelRemainPIN, out told) && int.Parse(SelRemainPIN) > 0)
+                    if (int.TryParse(SelRemainPIN, out tries) && int.Parse(SelRemainPIN) > 0)
                     {
-                        if (int.TryParse(SelRemainPUK, out told) && (int.Parse(SelRemainPUK) > 1))
+                        if (int.TryParse(SelRemainPUK, out tries) && (int.Parse(SelRemainPUK) > 1))
                         {
                             State = "03";
                         }
-                        else if (int.TryParse(SelRemainPUK, out told) && (int.Parse(SelRemainPUK) > 0))
+                        else if (int.TryParse(SelRemainPUK, out tries) && (int.Parse(SelRemainPUK) > 0))
                         {
                             State = "04";
                         }
@@ -126,11 +126,11 @@ namespace BRABEZO
                     }
                     else
                     {
-                        if (int.TryParse(SelRemainPUK, out told) && (int.Parse(SelRemainPUK) > 1))
+                        if (int.TryParse(SelRemainPUK, out tries) && (int.Parse(SelRemainPUK) > 1))
                         {
                             State = "06";
                         }
-                        else if (int.TryParse(SelRemainPUK, out told) && (int.Parse(SelRemainPUK) > 0))
+                        else if (int.TryParse(SelRemainPUK, out tries) && (int.Parse(SelRemainPUK) > 0))
                         {
                             State = "07";
                         }
@@ -356,26 +356,26 @@ namespace BRABEZO
         {
 
             string retValue = "";
-            string[] mStateArray = value.Split('|');
-            for (int i = 0; i < mStateArray.Length; i++)
+            string[] parts = value.Split('|');
+            for (int i = 0; i < parts.Length; i++)
             {
-                string pToken = mStateArray[i];
-                if (pToken.IndexOf("#") == 0)
+                string part = parts[i];
+                if (part.IndexOf("#") == 0)
                 {
-                    retValue += this.GetType().GetField(pToken.Replace("#", ""), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(this).ToString();
+                    retValue += this.GetType().GetField(part.Replace("#", ""), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(this).ToString();
                 }
                 else
                 {
-                    if (pToken.Length > 0)
+                    if (part.Length > 0)
                     {
-                        if (jDictionary.FirstOrDefault(x => x["code"].ToString() == pToken) == null)
+                        if (jDictionary.FirstOrDefault(x => x["code"].ToString() == part) == null)
                         {
-                            retValue += pToken;
+                            retValue += part;
 
                         }
                         else
                         {
-                            retValue += jDictionary.FirstOrDefault(x => x["code"].ToString() == pToken)[SelJezik].ToString();
+                            retValue += jDictionary.FirstOrDefault(x => x["code"].ToString() == part)[SelJezik].ToString();
                         }
                     }
                 }

@@ -43,7 +43,7 @@ namespace BRABEZO {
         private int LastProgressTotalSteps;
 
         // Cancellation of the current update pass; cancelled on every device or card event.
-        private CancellationTokenSource unhandeledEvent;
+        private CancellationTokenSource cancelUponEventSource;
         private CancellationToken cancelUponEvent;
 
         // validity state
@@ -264,8 +264,8 @@ namespace BRABEZO {
             cmbJezici.ValueMember = "key";
             cmbJezici.DataSource = jJezici.ToObject<List<Jezici>>();
 
-            unhandeledEvent = new CancellationTokenSource();
-            cancelUponEvent = unhandeledEvent.Token;
+            cancelUponEventSource = new CancellationTokenSource();
+            cancelUponEvent = cancelUponEventSource.Token;
 
             bkgW = new BackgroundWorker();
         }
@@ -340,8 +340,8 @@ namespace BRABEZO {
                     NeedToUpdate = false;
 
                     // Fresh cancellation token for this update pass.
-                    unhandeledEvent = new CancellationTokenSource();
-                    cancelUponEvent = unhandeledEvent.Token;
+                    cancelUponEventSource = new CancellationTokenSource();
+                    cancelUponEvent = cancelUponEventSource.Token;
 
                     // Startzustand protokollieren
                     DiagnosticLogger.Log("FILL_VARS", "Start State=" + State);
@@ -475,9 +475,9 @@ namespace BRABEZO {
             DiagnosticLogger.Log("DEVICE_CHANGE", "Attached=" + attached + " Detached=" + detached + " State=" + State);
 
             // Cancel the current update pass so the next one starts after this event.
-            if (!unhandeledEvent.IsCancellationRequested)
+            if (!cancelUponEventSource.IsCancellationRequested)
             {
-                unhandeledEvent.Cancel();
+                cancelUponEventSource.Cancel();
             }
 
             NeedToUpdate = true;
@@ -504,9 +504,9 @@ namespace BRABEZO {
             try { if (e != null) rdrName = e.ReaderName ?? "?"; } catch { }
             DiagnosticLogger.Log("CARD_EVENT", "Reader='" + rdrName + "' State=" + State);
             // Same as DeviceMonitor_StatusChanged — cancel the current update pass.
-            if (!unhandeledEvent.IsCancellationRequested)
+            if (!cancelUponEventSource.IsCancellationRequested)
             {
-                unhandeledEvent.Cancel();
+                cancelUponEventSource.Cancel();
             }
             NeedToUpdate = true;
         }
