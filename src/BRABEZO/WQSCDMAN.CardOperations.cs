@@ -338,20 +338,18 @@ namespace BRABEZO
                     {
                         this.pnlProgressBar.Visible = false;
                         this.SetWaitMessageKey(null);
-                        var panel = (Panel)this.Controls.Find("pnlPotvrdaZanavljanja", true)[0];
-                        panel.BringToFront();
-                        panel.Dock = DockStyle.Fill;
-                        panel.ResumeLayout();
+                        this.pnlPotvrdaZanavljanja.BringToFront();
+                        this.pnlPotvrdaZanavljanja.Dock = DockStyle.Fill;
+                        this.pnlPotvrdaZanavljanja.ResumeLayout();
                     }));
                 }
                 else
                 {
                     this.pnlProgressBar.Visible = false;
                     this.SetWaitMessageKey(null);
-                    var panel = (Panel)this.Controls.Find("pnlPotvrdaZanavljanja", true)[0];
-                    panel.BringToFront();
-                    panel.Dock = DockStyle.Fill;
-                    panel.ResumeLayout();
+                    this.pnlPotvrdaZanavljanja.BringToFront();
+                    this.pnlPotvrdaZanavljanja.Dock = DockStyle.Fill;
+                    this.pnlPotvrdaZanavljanja.ResumeLayout();
                 }
             }
         }));
@@ -500,19 +498,17 @@ namespace BRABEZO
                     this.Invoke(new MethodInvoker(delegate
                     {
                         this.pnlProgressBar.Visible = false;
-                        var panel = (Panel)this.Controls.Find("pnlPotvrdaZanavljanja", true)[0];
-                        panel.BringToFront();
-                        panel.Dock = DockStyle.Fill;
-                        panel.ResumeLayout();
+                        this.pnlPotvrdaZanavljanja.BringToFront();
+                        this.pnlPotvrdaZanavljanja.Dock = DockStyle.Fill;
+                        this.pnlPotvrdaZanavljanja.ResumeLayout();
                     }));
                 }
                 else
                 {
                     this.pnlProgressBar.Visible = false;
-                    var panel = (Panel)this.Controls.Find("pnlPotvrdaZanavljanja", true)[0];
-                    panel.BringToFront();
-                    panel.Dock = DockStyle.Fill;
-                    panel.ResumeLayout();
+                    this.pnlPotvrdaZanavljanja.BringToFront();
+                    this.pnlPotvrdaZanavljanja.Dock = DockStyle.Fill;
+                    this.pnlPotvrdaZanavljanja.ResumeLayout();
                 }
             }
         }));

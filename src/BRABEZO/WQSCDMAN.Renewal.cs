@@ -240,10 +240,9 @@ namespace BRABEZO
             finally
             {
                 SetWaitMessage(null);
-                Panel panel = (Panel)this.Controls.Find("pnlPotvrdaZanavljanja", true)[0];
-                panel.BringToFront();
-                panel.Dock = DockStyle.Fill;
-                panel.ResumeLayout();
+                pnlPotvrdaZanavljanja.BringToFront();
+                pnlPotvrdaZanavljanja.Dock = DockStyle.Fill;
+                pnlPotvrdaZanavljanja.ResumeLayout();
             }
         }
 
@@ -590,7 +589,6 @@ namespace BRABEZO
                 Version local = new Version(maj, min, extra, build);
 
                 //Installed minidriver version
-                System.IO.FileInfo fin = new System.IO.FileInfo(Environment.SystemDirectory + "/axaltocm.dll");
                 FileVersionInfo myFileVersionInfo = FileVersionInfo.GetVersionInfo(Environment.SystemDirectory + "/axaltocm.dll");
                 string[] installed = new string[] { "0", "0", "0", "0" };
 
